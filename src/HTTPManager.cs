@@ -45,6 +45,7 @@ public class HTTPManager : MonoBehaviour
     public static string alipayInfo = "";
     public string AdminUserFileName = "";
     public string AdminUserState = "";
+    public string serverAddress = "http://203.0.113.10:8003";//服务器地址
     // Start is called before the first frame update
     void Start()
     {
@@ -190,8 +191,8 @@ public class HTTPManager : MonoBehaviour
         //显示创建总时长
         InvokeRepeating("CountTime", 0, 1);
         //下载
-        StartCoroutine(UnityWebRequestPost("http://203.0.113.10:8003", bytes));
-        StartCoroutine(UnityWebRequestPost("http://203.0.113.10:8003", bytes));
+        StartCoroutine(UnityWebRequestPost(serverAddress, bytes));
+        StartCoroutine(UnityWebRequestPost(serverAddress, bytes));
     }
 
     IEnumerator UnityWebRequestPost(string url, byte[] postBytes)
@@ -368,6 +369,7 @@ public class HTTPManager : MonoBehaviour
             SalesPage.transform.localScale = new Vector3(1, 1, 1);
             SettingPage.transform.localScale = Vector3.zero;
             HelpPage.transform.localScale = Vector3.zero;
+            UpdateSalePage1();
         }
         else if (mode == 4)
         {
@@ -493,6 +495,7 @@ public class HTTPManager : MonoBehaviour
         GameObject.Find("ZFBAccount").GetComponent<InputField>().interactable = false;
         GameObject.Find("ZFBName").GetComponent<InputField>().interactable = false;
         PlayerPrefs.SetString("ZFBInfo", zfb + "+" + name);
+        zfbInfo = zfb + "+" + name;
         PlayerPrefs.Save();
     }//保存支付宝信息
 
@@ -587,7 +590,7 @@ public class HTTPManager : MonoBehaviour
             }
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(json);
             //调用webRequest返回URL
-            StartCoroutine(UnityWebRequestPostSale("http://203.0.113.10:8003", bytes));
+            StartCoroutine(UnityWebRequestPostSale(serverAddress, bytes));
         }
     }
     IEnumerator UnityWebRequestPostSale(string url, byte[] postBytes)
@@ -645,7 +648,7 @@ public class HTTPManager : MonoBehaviour
     {
         string json = "@管理员&用户列表@";
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(json);
-        StartCoroutine(UnityWebRequestPostUserList("http://203.0.113.10:8003", bytes));
+        StartCoroutine(UnityWebRequestPostUserList(serverAddress, bytes));
     }
     IEnumerator UnityWebRequestPostUserList(string url, byte[] postBytes)
     {
@@ -663,6 +666,7 @@ public class HTTPManager : MonoBehaviour
         else
         {
             string json = request.downloadHandler.text;
+            Debug.Log(json);
         }
     }
 
@@ -671,7 +675,7 @@ public class HTTPManager : MonoBehaviour
         AdminUserFileName = AdminUserFileName.Replace(".Txt", ".txt");
         string json = "管理员&更改状态@" + AdminUserFileName +  "@" + AdminUserState + "@";
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(json);
-        StartCoroutine(UnityWebRequestPostUserState("http://203.0.113.10:8003", bytes));
+        StartCoroutine(UnityWebRequestPostUserState(serverAddress, bytes));
     }
     IEnumerator UnityWebRequestPostUserState(string url, byte[] postBytes)
     {
@@ -689,6 +693,7 @@ public class HTTPManager : MonoBehaviour
         else
         {
             string json = request.downloadHandler.text;
+            Debug.Log(json);
         }
     }
     #endregion

@@ -14,7 +14,7 @@ public class LoadingImgAN : MonoBehaviour
     {
         GetComponent<Image>().sprite = imgs[count];
         count++;
-        if (count >= imgs.Length-1)
+        if (count >= imgs.Length)
         {
             count = 0;
         }
