@@ -64,7 +64,7 @@ public static class Scenes
         m.clip_finish = new AudioClip { name = "finish" };
         m.clip_error = new AudioClip { name = "error" };
         m.selectedColor = new Color(1, 0.75f, 0.25f);
-        m.saveimgAudio = go.AddComponent<AudioSource>();
+        m.saveimgAudio = new GameObject("SaveImgAudio").AddComponent<AudioSource>();
         m.saveimgAudio.clip = new AudioClip { name = "saveimg" };
 
         var create = (m.CreatePage = Obj("CreatePage", canvas)).transform;

@@ -33,13 +33,13 @@ public class PaintServer
         var server = new PaintServer();
         server.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         server.listener.Start();
-        server.Serve();
+        System.Threading.Tasks.Task.Run(server.Serve);
         return server;
     }
 
     public void Stop() => listener.Close();
 
-    async void Serve()
+    async System.Threading.Tasks.Task Serve()
     {
         while (listener.IsListening)
         {

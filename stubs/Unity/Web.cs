@@ -53,7 +53,7 @@ namespace UnityEngine.Networking
 
         public void SetRequestHeader(string name, string value) => headers.Add((name, value));
 
-        public AsyncOperation SendWebRequest() => new AsyncOperation { task = Send() };
+        public AsyncOperation SendWebRequest() => new AsyncOperation { task = Task.Run(Send) };
 
         async Task Send()
         {
@@ -92,7 +92,7 @@ namespace UnityEngine
         readonly Task<byte[]> task;
         public WWW(string url)
         {
-            task = url.StartsWith("http") ? Get(url) : File.ReadAllBytesAsync(url.StartsWith("file://") ? new Uri(url).LocalPath : url);
+            task = url.StartsWith("http") ? Task.Run(() => Get(url)) : Task.Run(() => File.ReadAllBytes(url.StartsWith("file://") ? new Uri(url).LocalPath : url));
         }
 
         static async Task<byte[]> Get(string url)
