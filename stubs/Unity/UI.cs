@@ -48,7 +48,7 @@ namespace UnityEngine.EventSystems
             foreach (var g in Player.Scene().Where(g => g.GetComponent<UI.Image>() != null).Reverse())
             {
                 Vector3 p = g.transform.position, s = g.transform.lossyScale;
-                if (System.Math.Abs(eventData.position.x - p.x) <= 50 * System.Math.Abs(s.x) && System.Math.Abs(eventData.position.y - p.y) <= 50 * System.Math.Abs(s.y))
+                if (System.Math.Abs(eventData.position.x - p.x) < 50 * System.Math.Abs(s.x) && System.Math.Abs(eventData.position.y - p.y) < 50 * System.Math.Abs(s.y))
                     raycastResults.Add(new RaycastResult { gameObject = g });
             }
         }
