@@ -83,7 +83,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
 
-        public static GameObject Find(string name) => Player.Scene().FirstOrDefault(g => g.name == name);
+        // A name, or the end of a path of names such as "SalesContent/GPGallery0".
+        public static GameObject Find(string name) => Player.Scene().FirstOrDefault(g => Path(g).EndsWith("/" + name));
+        static string Path(GameObject g) => (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name;
 
         // Every component's method of that name, private ones too, is called at once.
         public void SendMessage(string method, object value = null)
