@@ -42,7 +42,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler;
         public int timeout;
         public long responseCode { get; private set; }
-        public string error { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError => responseCode >= 400;
 
@@ -68,10 +67,9 @@ namespace UnityEngine.Networking
                 if (downloadHandler != null) downloadHandler.data = body;
                 responseCode = (long)response.StatusCode;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 isNetworkError = true;
-                error = e.Message;
             }
         }
 
