@@ -12,6 +12,8 @@ public class EZGallery : MonoBehaviour
 {
     private static EZGallery instnace;
     private static GameObject listener;
+    // Answers the listener still waits for; it is torn down only when none is left.
+    private static int pending;
 
     public delegate void SaveFinishedHandler(string result);
     public static event SaveFinishedHandler OnSaveFinished;
@@ -55,6 +57,8 @@ public class EZGallery : MonoBehaviour
         // fires there.
         if (Application.isEditor)
             return;
+        if (listener != null)
+            pending++;
         JavaGalleryClass.CallStatic("Native_SaveMediaToGallery", path, fileName, album);
     }
 
@@ -86,8 +90,10 @@ public class EZGallery : MonoBehaviour
        
         string path = "";
         string persistentPath = "";
-        WWW www = new WWW(_path);
+        pending++;
+        using WWW www = new WWW(_path);
         yield return www;
+        pending--;
         if (string.IsNullOrEmpty(www.error))
         {
             FileInfo info = new FileInfo(_path);
@@ -131,6 +137,7 @@ public class EZGallery : MonoBehaviour
     }
     IEnumerator SavingScreenShot(string album = null)
     {
+        pending++;
         // ReadPixels has to run after the frame has finished rendering, or it captures an
         // incomplete image.
         yield return new WaitForEndOfFrame();
@@ -140,7 +147,9 @@ public class EZGallery : MonoBehaviour
         screenShot.ReadPixels(new Rect(0f, 0f, Screen.width, Screen.height), 0, 0);
         screenShot.Apply();
 
+        pending--;
         SaveTextureToGallery(screenShot, album);
+        Destroy(screenShot);
     }
     #endregion
     public static void SaveTextureToGallery(Texture2D texture, string album = null)
@@ -224,8 +233,8 @@ public class EZGallery : MonoBehaviour
         {
             OnSaveFinished(result);
         }
-        // The listener is torn down after every result.
-        if (listener != null)
+        // The listener is torn down once the last awaited result is in.
+        if (--pending <= 0 && listener != null)
         {
             Destroy(listener);
             listener = null;
@@ -237,7 +246,7 @@ public class EZGallery : MonoBehaviour
         {
             OnSaveError(result);
         }
-        if (listener != null)
+        if (--pending <= 0 && listener != null)
         {
             Destroy(listener);
             listener = null;

@@ -18,6 +18,11 @@ public class Gallery_Example : MonoBehaviour
 
     }
 
+    void OnDestroy()
+    {
+        EZGallery.OnSaveFinished -= CallBack;
+    }
+
     //Save image form Texture2D to gallery
     public void SaveImageTexture()
     {

@@ -37,6 +37,7 @@ public class HTTPManager : MonoBehaviour
     public Text qianbaoText, alipayInfoText,UserGcode;
     private string zfbInfo = "NULL";
     private string currentImgBase64 = "";
+    private Coroutine[] paintRequests = new Coroutine[2];//同时发出的两次绘制请求
     public static bool galleryHasChange = true;//通知有图片更改或有新图片新增
     public static bool lockImage = true;//图片暂停换场景用
     public static bool salesState = false;
@@ -191,13 +192,13 @@ public class HTTPManager : MonoBehaviour
         //显示创建总时长
         InvokeRepeating("CountTime", 0, 1);
         //下载
-        StartCoroutine(UnityWebRequestPost(serverAddress, bytes));
-        StartCoroutine(UnityWebRequestPost(serverAddress, bytes));
+        paintRequests[0] = StartCoroutine(UnityWebRequestPost(serverAddress, bytes));
+        paintRequests[1] = StartCoroutine(UnityWebRequestPost(serverAddress, bytes));
     }
 
     IEnumerator UnityWebRequestPost(string url, byte[] postBytes)
     {
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         // 上传处理
         request.uploadHandler = new UploadHandlerRaw(postBytes);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -217,6 +218,9 @@ public class HTTPManager : MonoBehaviour
         drawingObj.SetActive(false);
         if (request.isNetworkError || request.isHttpError)
         {
+            GameObject.Find("StateText").GetComponent<Text>().text = "创作失败，请重试";
+            GetComponent<AudioSource>().clip = clip_error;
+            GetComponent<AudioSource>().Play();
         }
         else
         {
@@ -235,7 +239,8 @@ public class HTTPManager : MonoBehaviour
 
                 //加载图片
                 Base64ToIMG();
-                StopAllCoroutines();
+                StopCoroutine(paintRequests[0]);
+                StopCoroutine(paintRequests[1]);
             }
         }
 
@@ -577,7 +582,7 @@ public class HTTPManager : MonoBehaviour
             Base64 = Convert.ToBase64String(GameObject.Find("SalesBox").GetComponent<Image>().sprite.texture.GetRawTextureData());
 
             System.DateTime dt = System.DateTime.Now;
-            string imgName = string.Format("{0:D}{1:D}{2:D}{3:D}{4:D}{5:D}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second) + "【上架&下架】" + state.ToString() + zfbInfo; 
+            string imgName = string.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second) + "【上架&下架】" + state.ToString() + zfbInfo; 
             string json = "@" + imgName + "@"  + PlayerPrefs.GetString(SalesImgName);
             if (state == "上架")
             {
@@ -595,7 +600,7 @@ public class HTTPManager : MonoBehaviour
     }
     IEnumerator UnityWebRequestPostSale(string url, byte[] postBytes)
     {
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         // 上传处理
         request.uploadHandler = new UploadHandlerRaw(postBytes);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -619,7 +624,7 @@ public class HTTPManager : MonoBehaviour
     //查询销售情况
     IEnumerator UnityWebRequestPostSaleState(string url, byte[] postBytes)
     {
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         // 上传处理
         request.uploadHandler = new UploadHandlerRaw(postBytes);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -652,7 +657,7 @@ public class HTTPManager : MonoBehaviour
     }
     IEnumerator UnityWebRequestPostUserList(string url, byte[] postBytes)
     {
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         // 上传处理
         request.uploadHandler = new UploadHandlerRaw(postBytes);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -679,7 +684,7 @@ public class HTTPManager : MonoBehaviour
     }
     IEnumerator UnityWebRequestPostUserState(string url, byte[] postBytes)
     {
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         // 上传处理
         request.uploadHandler = new UploadHandlerRaw(postBytes);
         request.downloadHandler = new DownloadHandlerBuffer();

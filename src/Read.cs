@@ -54,11 +54,16 @@ public class Read : MonoBehaviour
                 HTTPManager.balance = (float)rdr[3];
             }
             rdr.Close();
+            con.Close();
             GetAlipayData();
         }
         catch (Exception)
         {
             Debug.Log("连接失败");
+        }
+        finally
+        {
+            con?.Close();
         }
     }
 
@@ -88,6 +93,10 @@ public class Read : MonoBehaviour
         {
             Debug.Log("连接失败");
         }
+        finally
+        {
+            con?.Close();
+        }
     }
 
     public void TixianUpdateData()
@@ -96,17 +105,20 @@ public class Read : MonoBehaviour
         {
             OpenConnection();
             DateTime now = DateTime.Now;
-            string time = string.Format("{0:D}{1:D}{2:D}{3:D}{4:D}{5:D}", now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
+            string time = string.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}", now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
             string sql = "UPDATE " + CodeTable("_提现表") + " SET `time`=@time, state='申请提现' WHERE id = 1";
             cmd = new MySqlCommand(sql, con);
             cmd.Parameters.AddWithValue("@time", time);
             cmd.CommandTimeout = 10;
             cmd.ExecuteNonQuery();
-            con.Close();
         }
         catch (Exception)
         {
             Debug.Log("连接失败");
+        }
+        finally
+        {
+            con?.Close();
         }
     }
 
@@ -138,6 +150,10 @@ public class Read : MonoBehaviour
         {
             Debug.Log("连接失败" + e.Message);
         }
+        finally
+        {
+            con?.Close();
+        }
     }
 
     public void GetYongHuData()
@@ -167,6 +183,10 @@ public class Read : MonoBehaviour
         {
             Debug.Log("连接失败" + e.Message);
         }
+        finally
+        {
+            con?.Close();
+        }
     }
 
     public void CheckDLMode()
@@ -193,6 +213,10 @@ public class Read : MonoBehaviour
         {
             Debug.Log("连接失败");
         }
+        finally
+        {
+            con?.Close();
+        }
     }
 
     public void CheckReviewMode()
@@ -215,6 +239,10 @@ public class Read : MonoBehaviour
         catch (Exception)
         {
             Debug.Log("连接失败");
+        }
+        finally
+        {
+            con?.Close();
         }
     }
 }

@@ -20,6 +20,8 @@ public class AgentTests : Game
         return cmd.ExecuteScalar();
     }
 
+    static long Connections() => (long)Sql("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER = @p0", Scenes.Env("DB_USER", "painting"));
+
     HTTPManager Agent(bool listed = true)
     {
         PlayerPrefs.SetString("GCode", code);
@@ -75,6 +77,22 @@ public class AgentTests : Game
     }
 
     [Fact]
+    public void EachReadClosesItsConnections()
+    {
+        var manager = Agent();
+        // The driver's pool takes back a dropped connection once it is collected: no collection here.
+        Assert.True(GC.TryStartNoGCRegion(100_000_000));
+        var leaking = new[] { "GetQianBaoData", "GetAlipayData", "GetZhangDanData", "GetYongHuData", "CheckDLMode" }.Where(call =>
+        {
+            long before = Connections();
+            for (int i = 0; i < 3; i++) manager.SendMessage(call);
+            return Connections() - before > 1;
+        }).ToList();
+        GC.EndNoGCRegion();
+        Assert.Empty(leaking);
+    }
+
+    [Fact]
     public void TiXianBtnEventAsksForWithdrawal()
     {
         var manager = Agent();
@@ -113,6 +131,7 @@ public class AgentTests : Game
         var read = manager.GetComponent<Read>();
         manager.DLSBtnEvent();
         Sql($"DROP TABLE `{code}_提现表`, `{code}_分润订单表`, `{code}_代理商名下用户表`");
+        long connections = Connections();
         foreach (var host in new[] { read.host, "127.0.0.2" })
         {
             read.host = host;
@@ -122,6 +141,7 @@ public class AgentTests : Game
             int failed = Regex.Matches(log.ToString(), "连接失败").Count - before;
             Assert.Equal(host == "127.0.0.2" ? 7 : 4, failed);
         }
+        Assert.True(Connections() - connections <= 1, "a failed read left its connection open");
         Assert.DoesNotContain("Exception:", log.ToString());
     }
 }

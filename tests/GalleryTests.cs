@@ -44,20 +44,26 @@ public class GalleryTests : Game
     }
 
     [Fact]
-    public void WebImageIsDownloadedAndSavedAndAFailedDownloadIsLogged()
+    public void WebImageIsDownloadedAndSavedEvenWhenAnotherSaveFinishesFirstAndAFailedDownloadIsLogged()
     {
         int port = FreePort();
         var web = new HttpListener();
         web.Prefixes.Add($"http://127.0.0.1:{port}/");
         web.Start();
+        var answer = new System.Threading.Tasks.TaskCompletionSource();
         web.GetContextAsync().ContinueWith(t =>
         {
+            answer.Task.Wait();
             t.Result.Response.OutputStream.Write(new byte[] { 1, 2, 3 });
             t.Result.Response.Close();
         });
         EZGallery.SaveMediaToGallery($"http://127.0.0.1:{port}/art.png", "EZGallery");
+        example.SaveImageTexture();
+        Frames(2);
+        answer.SetResult();
         Assert.True(Frames(() => File.Exists(Path.Combine(Album, "art.png"))));
         Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(Album, "art.png")));
+        Assert.EndsWith("art.png", example.m_log.text);
         web.Close();
 
         EZGallery.SaveMediaToGallery($"http://127.0.0.1:{port}/gone.png", "EZGallery");

@@ -166,6 +166,7 @@ namespace UnityEngine
         internal bool started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine);
+        public void StopCoroutine(Coroutine routine) => Player.StopCoroutine(routine);
         public void StopAllCoroutines() => Player.StopCoroutines(this);
         public void Invoke(string methodName, float time) => Player.AddInvoke(this, methodName, time, -1);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Player.AddInvoke(this, methodName, time, repeatRate);

@@ -28,7 +28,7 @@ namespace UnityEngine
 
     public static class Player
     {
-        class Routine { public MonoBehaviour owner; public IEnumerator it; public int frame; public bool dead; }
+        class Routine : Coroutine { public MonoBehaviour owner; public IEnumerator it; public int frame; public bool dead; }
         class Call { public MonoBehaviour owner; public string method; public double due; public float rate; public bool dead; }
 
         static readonly Stopwatch clock = Stopwatch.StartNew();
@@ -119,6 +119,7 @@ namespace UnityEngine
                 doomed.Remove(d);
                 if (d.obj is GameObject g) Kill(g);
                 else if (d.obj is Component c) { c.destroyed = true; c.gameObject.components.Remove(c); }
+                else d.obj.destroyed = true;
             }
 
             if (pendingScene != null)
@@ -135,6 +136,7 @@ namespace UnityEngine
             foreach (var child in g.transform.children.ToArray()) Kill(child.gameObject);
             g.destroyed = true;
             foreach (var c in g.components) c.destroyed = true;
+            foreach (var b in g.components.OfType<MonoBehaviour>()) Message(b, "OnDestroy");
             if (g.transform.parent != null) g.transform.parent.children.Remove(g.transform);
             else roots.Remove(g);
         }
@@ -160,7 +162,7 @@ namespace UnityEngine
             var r = new Routine { owner = owner, it = it };
             routines.Add(r);
             Step(r);
-            return new Coroutine();
+            return r;
         }
 
         static bool Ready(Routine r, bool endOfFrame)
@@ -180,6 +182,8 @@ namespace UnityEngine
             Run(() => more = r.it.MoveNext());
             if (!more) r.dead = true;
         }
+
+        internal static void StopCoroutine(Coroutine routine) => ((Routine)routine).dead = true;
 
         internal static void StopCoroutines(MonoBehaviour owner)
         {

@@ -85,7 +85,7 @@ namespace UnityEngine.Networking
 namespace UnityEngine
 {
     // Reads http(s) addresses and local files (a path or file:// address).
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly Task<byte[]> task;
         public WWW(string url)
@@ -103,5 +103,6 @@ namespace UnityEngine
         public override bool keepWaiting => !task.IsCompleted;
         public byte[] bytes => task.IsCompletedSuccessfully ? task.Result : new byte[0];
         public string error => task.IsFaulted ? task.Exception.InnerException.Message : null;
+        public void Dispose() { }
     }
 }
