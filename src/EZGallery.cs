@@ -171,8 +171,7 @@ public class EZGallery : MonoBehaviour
             Directory.CreateDirectory(path);
         }
 
-        // Names go down to the second. Two saves in the same second get the same name, and the
-        // later write replaces the earlier file.
+        // Names go down to the millisecond, so saves a moment apart keep their own files.
         string filename = GenerateName() + ".png";
         var persistentPath = Path.Combine(path, filename);
 
@@ -199,7 +198,7 @@ public class EZGallery : MonoBehaviour
         {
             baseName = "ScreenShot";
         }
-        return baseName + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+        return baseName + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff");
     }
     //Detect image form URL
     static bool DetectURL(string url)

@@ -131,6 +131,7 @@ public class HTTPManager : MonoBehaviour
         {
             CancelInvoke("NewIMG");
             Destroy(LoadingScrollbar.transform.parent.gameObject, 0.2f);
+            gameObject.SendMessage("CheckDLMode");
         }
     }
 

@@ -22,12 +22,12 @@ public class AgentTests : Game
 
     static long Connections() => (long)Sql("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER = @p0", Scenes.Env("DB_USER", "painting"));
 
-    HTTPManager Agent(bool listed = true)
+    HTTPManager Agent(bool listed = true, int paintings = 1)
     {
         PlayerPrefs.SetString("GCode", code);
         Sql("CALL 创建代理商表(@p0)", code);
         if (listed) Sql("INSERT INTO 代理商表 (code, name, phone, alipay) VALUES (@p0, '李四', '139', @p1)", code, "alipay-" + code);
-        PlayerPrefs.SetString("Data_imgCount", "1");
+        PlayerPrefs.SetString("Data_imgCount", paintings.ToString());
         PlayerPrefs.SetString("GPGallery0", Painting("代理"));
         return StartMain();
     }
@@ -41,6 +41,10 @@ public class AgentTests : Game
         code += "X";
         Agent(false);
         Assert.Equal(0, Scale("DLSBtn"));
+        Player.Reset();
+        code += "Y";
+        Agent(paintings: 0);
+        Assert.Equal(1.68f, Scale("DLSBtn"));
     }
 
     [Fact]

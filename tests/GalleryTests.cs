@@ -21,7 +21,7 @@ public class GalleryTests : Game
     {
         example.SaveImageTexture();
         var saved = Directory.GetFiles(Album).Single();
-        Assert.Matches(@"ScreenShot_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d\.png$", saved);
+        Assert.Matches(@"ScreenShot_\d{4}-\d\d-\d\d_\d\d-\d\d-\d\d-\d{3}\.png$", saved);
         Assert.True(File.Exists(Path.Combine(data, "EZGallery", Path.GetFileName(saved))));
         Assert.Equal("Saved image to: " + saved, example.m_log.text);
         var listener = GameObject.Find("UnityGalleryListener");
@@ -29,6 +29,10 @@ public class GalleryTests : Game
         Assert.Null(GameObject.Find("UnityGalleryListener"));
         example.SaveImageTexture();
         Assert.NotSame(listener, GameObject.Find("UnityGalleryListener"));
+        int files = Directory.GetFiles(Album).Length;
+        System.Threading.Thread.Sleep(5);
+        example.SaveImageTexture();
+        Assert.Equal(files + 1, Directory.GetFiles(Album).Length);
 
         example.myTexture = null;
         example.m_log.text = "";
