@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class EZGallery : MonoBehaviour
 {
-    private static EZGallery instnace;
+    private static EZGallery instance;
     private static GameObject listener;
     // Answers the listener still waits for; it is torn down only when none is left.
     private static int pending;
@@ -27,12 +27,12 @@ public class EZGallery : MonoBehaviour
         {
             // Unity's null check is true once the object is destroyed, so a new listener is built
             // after each finished save.
-            if (instnace == null)
+            if (instance == null)
             {
                 listener = new GameObject("UnityGalleryListener");
-                instnace = listener.AddComponent<EZGallery>();
+                instance = listener.AddComponent<EZGallery>();
             }
-            return instnace;
+            return instance;
         }
     }
     private static AndroidJavaClass gallery;
@@ -154,10 +154,10 @@ public class EZGallery : MonoBehaviour
     #endregion
     public static void SaveTextureToGallery(Texture2D texture, string album = null)
     {
-        if (instnace == null)
+        if (instance == null)
         {
             listener = new GameObject("UnityGalleryListener");
-            instnace = listener.AddComponent<EZGallery>();
+            instance = listener.AddComponent<EZGallery>();
         }
 
         if (string.IsNullOrEmpty(album))

@@ -115,8 +115,8 @@ public class HTTPManager : MonoBehaviour
                 tempTexture.LoadImage(imageBytes);
                 gm.GetComponent<Image>().sprite = Sprite.Create(tempTexture, new Rect(0, 0, tempTexture.width, tempTexture.height), new Vector2(0.5f, 0.5f));
             }
-            float lodingDegree = (float)indexCount / (float)imgCount;
-            LoadingScrollbar.GetComponent<Image>().fillAmount = lodingDegree;
+            float loadingDegree = (float)indexCount / (float)imgCount;
+            LoadingScrollbar.GetComponent<Image>().fillAmount = loadingDegree;
             if (indexCount == imgCount - 1)
             {
                 Destroy(LoadingScrollbar.transform.parent.gameObject, 0.2f);
@@ -263,7 +263,7 @@ public class HTTPManager : MonoBehaviour
 
 
     //下载图片
-    IEnumerator DonwoladPic(string url)
+    IEnumerator DownloadPic(string url)
     {
         using (UnityWebRequest request = UnityWebRequestTexture.GetTexture(url))
         {
@@ -528,14 +528,14 @@ public class HTTPManager : MonoBehaviour
             Application.HasUserAuthorization(UserAuthorization.Microphone);
             byte[] bytes = DeCompress(texture).EncodeToPNG();
             File.WriteAllBytes(filePath, bytes);
-            OnSaveImagesPlartform(filePath);//平台适配图片路径刷新
+            OnSaveImagesPlatform(filePath);//平台适配图片路径刷新
         }
         catch
         {
         }
     }
 
-    private void OnSaveImagesPlartform(string filePath)
+    private void OnSaveImagesPlatform(string filePath)
     {
         //创建被扫描的文件数组
         string[] filePathArr = { filePath };
