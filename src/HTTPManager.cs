@@ -115,7 +115,7 @@ public class HTTPManager : MonoBehaviour
                 tempTexture.LoadImage(imageBytes);
                 gm.GetComponent<Image>().sprite = Sprite.Create(tempTexture, new Rect(0, 0, tempTexture.width, tempTexture.height), new Vector2(0.5f, 0.5f));
             }
-            float loadingDegree = (float)indexCount / (float)imgCount;
+            float loadingDegree = (float)indexCount / imgCount;
             LoadingScrollbar.GetComponent<Image>().fillAmount = loadingDegree;
             if (indexCount == imgCount - 1)
             {
@@ -181,7 +181,6 @@ public class HTTPManager : MonoBehaviour
         text = inputtext.text;
         count = 0;
         string json = "@" + text + "@" + textStype + "@" + textResolution + "@";
-        string[] jsons = json.Split('@');
         GameObject.Find("StateText").GetComponent<Text>().text = "开始绘制";
         //按格子顺序显示
         drawingObj.SetActive(true);
@@ -577,13 +576,11 @@ public class HTTPManager : MonoBehaviour
     {
         if (zfbInfo != "NULL")
         {
-            string Base64 = "";
-
             //保存图片
-            Base64 = Convert.ToBase64String(GameObject.Find("SalesBox").GetComponent<Image>().sprite.texture.GetRawTextureData());
+            string Base64 = Convert.ToBase64String(GameObject.Find("SalesBox").GetComponent<Image>().sprite.texture.GetRawTextureData());
 
             System.DateTime dt = System.DateTime.Now;
-            string imgName = string.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second) + "【上架&下架】" + state.ToString() + zfbInfo; 
+            string imgName = string.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second) + "【上架&下架】" + state + zfbInfo; 
             string json = "@" + imgName + "@"  + PlayerPrefs.GetString(SalesImgName);
             if (state == "上架")
             {

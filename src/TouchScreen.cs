@@ -31,8 +31,7 @@ public class TouchScreen : MonoBehaviour
                 {
                     if (!HTTPManager.lockImage)
                     {
-                        Touch touch0 = Input.GetTouch(0);
-                        Vector2 tempVector = touch0.deltaPosition;
+                        Vector2 tempVector = touch.deltaPosition;
                         //平移操作
                         transform.Translate(new Vector3(tempVector.x * 0.6f, tempVector.y * 0.6f, 0), Space.World);
                     }
