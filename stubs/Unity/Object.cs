@@ -167,19 +167,14 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => Player.StopCoroutine(routine);
-        public void StopAllCoroutines() => Player.StopCoroutines(this);
         public void Invoke(string methodName, float time) => Player.AddInvoke(this, methodName, time, -1);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Player.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Player.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Player.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => Player.IsInvoking(this, methodName);
         public static void print(object message) => Debug.Log(message);
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
-    }
+    public class ScriptableObject : Object { }
 
     public static class Resources
     {

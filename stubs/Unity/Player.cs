@@ -185,17 +185,12 @@ namespace UnityEngine
 
         internal static void StopCoroutine(Coroutine routine) => ((Routine)routine).dead = true;
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var r in routines.Where(r => r.owner == owner)) r.dead = true;
-        }
-
         internal static void AddInvoke(MonoBehaviour owner, string method, float time, float rate) =>
             calls.Add(new Call { owner = owner, method = method, due = Now + time, rate = rate });
 
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
-            foreach (var c in calls.Where(c => c.owner == owner && (method == null || c.method == method))) c.dead = true;
+            foreach (var c in calls.Where(c => c.owner == owner && c.method == method)) c.dead = true;
         }
 
         internal static bool IsInvoking(MonoBehaviour owner, string method) =>

@@ -41,7 +41,7 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler;
         public DownloadHandler downloadHandler;
         public int timeout;
-        public long responseCode { get; private set; }
+        long responseCode;
         public bool isNetworkError { get; private set; }
         public bool isHttpError => responseCode >= 400;
 
